@@ -14,7 +14,7 @@ using Utils.Classes;
 using System.Net.Mail;
 using Configuracoes.Classes.Dominio;
 using CCT_Importador.Classes.LogErro;
-using CCT_Importador.Classes.DominioCA;
+using static CCT_Importador.Classes.DominioCA;
 
 namespace CCT_Importador
 {
@@ -825,6 +825,9 @@ namespace CCT_Importador
                                 // company's share.
                                 decimal qtypsgtotaloriginal = linhaResgate.QTYPSGTOTAL;
                                 decimal qtyvaltotaloriginal = linhaResgate.QTYVALTOTAL;
+                                // The terminal company is taken once, before the loop overwrites
+                                // CODIGOEMPRESA with the first receiving company.
+                                linhaResgate.CODIGOEMPRESATERMINAL = linhaResgate.CODIGOEMPRESA;
 
                                 linha = 9;
                                 foreach (DataRow linhaEmpresa in linhas)
@@ -833,7 +836,6 @@ namespace CCT_Importador
                                     // row is then passed with the Terminal location, so
                                     // ImportarResgate picks the late terminal type.
                                     linhaResgate.IDTIPOMOVIMENTO = (decimal)idTipoMovtoResgateTerminalNormalBinarioNaoAtrazado;
-                                    linhaResgate.CODIGOEMPRESATERMINAL = linhaResgate.CODIGOEMPRESA;
                                     // CODIGOEMPRESA now holds the company that receives this
                                     // share. ImportarResgate maps this field to the company id in
                                     // the voucher database.
@@ -1034,11 +1036,12 @@ namespace CCT_Importador
                                 // percentage of the untouched totals.
                                 decimal qtypsgtotaloriginal = linhaIntervencao.QTYPSGTOTAL;
                                 decimal qtyvaltotaloriginal = linhaIntervencao.QTYVALTOTAL;
+                                // Taken once, before the loop overwrites COD_EMP_ORIGEM.
+                                linhaIntervencao.CODIGOEMPRESATERMINAL = linhaIntervencao.COD_EMP_ORIGEM;
 
                                 foreach (DataRow linhaEmpresa in linhas)
                                 {
                                     linhaIntervencao.IDTIPOMOVIMENTO = (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioNaoAtrazado;
-                                    linhaIntervencao.CODIGOEMPRESATERMINAL = linhaIntervencao.COD_EMP_ORIGEM;
                                     // The origin field now holds the company receiving this share.
                                     // ImportarResgateIntegracaoInterMunicipal maps it as the
                                     // origin company.
