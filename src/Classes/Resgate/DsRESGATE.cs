@@ -9,18 +9,40 @@ namespace CCT_Importador.Classes.Resgate
     /// </summary>
     public class DsRESGATE : DataSet
     {
+        /// <summary>
+        /// Columns and members shared by the rows of both redemption queries. The columns come after
+        /// each table's company columns, in this order.
+        /// </summary>
+        public abstract class ResgateRow : DataRow
+        {
+            protected ResgateRow(DataRowBuilder builder) : base(builder) { }
+
+            internal static void AdicionarColunas(DataTable tabela)
+            {
+                tabela.Columns.Add("DATA", typeof(DateTime));
+                foreach (string coluna in new[] { "APP_ID", "VALORTARIFA", "IDTIPOMOVIMENTO", "QTYPSGTOTAL", "QTYVALTOTAL", "CODIGOEMPRESATERMINAL" })
+                {
+                    tabela.Columns.Add(coluna, typeof(decimal));
+                }
+            }
+
+            public DateTime DATA { get { return (DateTime)this["DATA"]; } }
+            public decimal APP_ID { get { return (decimal)this["APP_ID"]; } }
+            public decimal VALORTARIFA { get { return (decimal)this["VALORTARIFA"]; } set { this["VALORTARIFA"] = value; } }
+            public decimal IDTIPOMOVIMENTO { get { return (decimal)this["IDTIPOMOVIMENTO"]; } set { this["IDTIPOMOVIMENTO"] = value; } }
+            public decimal QTYPSGTOTAL { get { return (decimal)this["QTYPSGTOTAL"]; } set { this["QTYPSGTOTAL"] = value; } }
+            public decimal QTYVALTOTAL { get { return (decimal)this["QTYVALTOTAL"]; } set { this["QTYVALTOTAL"] = value; } }
+            public decimal CODIGOEMPRESATERMINAL { get { return (decimal)this["CODIGOEMPRESATERMINAL"]; } set { this["CODIGOEMPRESATERMINAL"] = value; } }
+
+            public bool IsCODIGOEMPRESATERMINALNull() { return IsNull("CODIGOEMPRESATERMINAL"); }
+        }
+
         public class RESGATE_CONSULTADataTable : DataTable
         {
             public RESGATE_CONSULTADataTable() : base("RESGATE_CONSULTA")
             {
                 Columns.Add("CODIGOEMPRESA", typeof(decimal));
-                Columns.Add("DATA", typeof(DateTime));
-                Columns.Add("APP_ID", typeof(decimal));
-                Columns.Add("VALORTARIFA", typeof(decimal));
-                Columns.Add("IDTIPOMOVIMENTO", typeof(decimal));
-                Columns.Add("QTYPSGTOTAL", typeof(decimal));
-                Columns.Add("QTYVALTOTAL", typeof(decimal));
-                Columns.Add("CODIGOEMPRESATERMINAL", typeof(decimal));
+                ResgateRow.AdicionarColunas(this);
             }
 
             public RESGATE_CONSULTARow AddRESGATE_CONSULTARow(decimal CODIGOEMPRESA, DateTime DATA, decimal APP_ID, decimal VALORTARIFA, decimal IDTIPOMOVIMENTO, decimal QTYPSGTOTAL, decimal QTYVALTOTAL, decimal CODIGOEMPRESATERMINAL)
@@ -33,20 +55,11 @@ namespace CCT_Importador.Classes.Resgate
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new RESGATE_CONSULTARow(builder); }
         }
 
-        public class RESGATE_CONSULTARow : DataRow
+        public class RESGATE_CONSULTARow : ResgateRow
         {
             internal RESGATE_CONSULTARow(DataRowBuilder builder) : base(builder) { }
 
             public decimal CODIGOEMPRESA { get { return (decimal)this["CODIGOEMPRESA"]; } set { this["CODIGOEMPRESA"] = value; } }
-            public DateTime DATA { get { return (DateTime)this["DATA"]; } }
-            public decimal APP_ID { get { return (decimal)this["APP_ID"]; } }
-            public decimal VALORTARIFA { get { return (decimal)this["VALORTARIFA"]; } set { this["VALORTARIFA"] = value; } }
-            public decimal IDTIPOMOVIMENTO { get { return (decimal)this["IDTIPOMOVIMENTO"]; } set { this["IDTIPOMOVIMENTO"] = value; } }
-            public decimal QTYPSGTOTAL { get { return (decimal)this["QTYPSGTOTAL"]; } set { this["QTYPSGTOTAL"] = value; } }
-            public decimal QTYVALTOTAL { get { return (decimal)this["QTYVALTOTAL"]; } set { this["QTYVALTOTAL"] = value; } }
-            public decimal CODIGOEMPRESATERMINAL { get { return (decimal)this["CODIGOEMPRESATERMINAL"]; } set { this["CODIGOEMPRESATERMINAL"] = value; } }
-
-            public bool IsCODIGOEMPRESATERMINALNull() { return IsNull("CODIGOEMPRESATERMINAL"); }
         }
 
         public class INTEGRACAO_CONSULTADataTable : DataTable
@@ -55,13 +68,7 @@ namespace CCT_Importador.Classes.Resgate
             {
                 Columns.Add("COD_EMP_ORIGEM", typeof(decimal));
                 Columns.Add("COD_EMP_DESTINO", typeof(decimal));
-                Columns.Add("DATA", typeof(DateTime));
-                Columns.Add("APP_ID", typeof(decimal));
-                Columns.Add("VALORTARIFA", typeof(decimal));
-                Columns.Add("IDTIPOMOVIMENTO", typeof(decimal));
-                Columns.Add("QTYPSGTOTAL", typeof(decimal));
-                Columns.Add("QTYVALTOTAL", typeof(decimal));
-                Columns.Add("CODIGOEMPRESATERMINAL", typeof(decimal));
+                ResgateRow.AdicionarColunas(this);
             }
 
             protected override Type GetRowType() { return typeof(INTEGRACAO_CONSULTARow); }
@@ -69,21 +76,12 @@ namespace CCT_Importador.Classes.Resgate
             protected override DataRow NewRowFromBuilder(DataRowBuilder builder) { return new INTEGRACAO_CONSULTARow(builder); }
         }
 
-        public class INTEGRACAO_CONSULTARow : DataRow
+        public class INTEGRACAO_CONSULTARow : ResgateRow
         {
             internal INTEGRACAO_CONSULTARow(DataRowBuilder builder) : base(builder) { }
 
             public decimal COD_EMP_ORIGEM { get { return (decimal)this["COD_EMP_ORIGEM"]; } set { this["COD_EMP_ORIGEM"] = value; } }
             public decimal COD_EMP_DESTINO { get { return (decimal)this["COD_EMP_DESTINO"]; } }
-            public DateTime DATA { get { return (DateTime)this["DATA"]; } }
-            public decimal APP_ID { get { return (decimal)this["APP_ID"]; } }
-            public decimal VALORTARIFA { get { return (decimal)this["VALORTARIFA"]; } set { this["VALORTARIFA"] = value; } }
-            public decimal IDTIPOMOVIMENTO { get { return (decimal)this["IDTIPOMOVIMENTO"]; } set { this["IDTIPOMOVIMENTO"] = value; } }
-            public decimal QTYPSGTOTAL { get { return (decimal)this["QTYPSGTOTAL"]; } set { this["QTYPSGTOTAL"] = value; } }
-            public decimal QTYVALTOTAL { get { return (decimal)this["QTYVALTOTAL"]; } set { this["QTYVALTOTAL"] = value; } }
-            public decimal CODIGOEMPRESATERMINAL { get { return (decimal)this["CODIGOEMPRESATERMINAL"]; } set { this["CODIGOEMPRESATERMINAL"] = value; } }
-
-            public bool IsCODIGOEMPRESATERMINALNull() { return IsNull("CODIGOEMPRESATERMINAL"); }
         }
 
         /// <summary>
