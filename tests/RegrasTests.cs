@@ -13,7 +13,10 @@ namespace CCT_Importador.Tests
         static string[] Importar(string sqlBilhetagem, string sqlVtmanager, params string[] ajustes)
         {
             Servico.Preparar(sqlBilhetagem);
-            Servico.Executar(Servico.Vtmanager, "SELECT 1;" + sqlVtmanager);
+            if (sqlVtmanager != "")
+            {
+                Servico.Executar(Servico.Vtmanager, sqlVtmanager);
+            }
             using (Servico servico = new Servico(ajustes))
             {
                 servico.AguardarCiclos(1);
