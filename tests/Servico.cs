@@ -26,13 +26,16 @@ namespace CCT_Importador.Tests
         public readonly string Pasta = Path.Combine(Path.GetTempPath(), "cct-" + Guid.NewGuid().ToString("N"));
         readonly Process processo;
 
-        /// <summary>Starts the service; each setting is "key=value" and overrides the shipped config.</summary>
+        /// <summary>
+        /// Starts the service; each setting is "key=value" and overrides the shipped config. Both
+        /// timestamps start at 01/01/2024, whatever an earlier run of the built exe saved.
+        /// </summary>
         public Servico(params string[] ajustes)
         {
             Directory.CreateDirectory(Pasta);
             File.Copy(Path.Combine(pastaExe, "CCT_Importador.exe"), Path.Combine(Pasta, "CCT_Importador.exe"));
             XDocument config = new XDocument(modelo);
-            foreach (string ajuste in new[] { "intervaloExecucao=1000", "assuntoErro=Aviso CCT" }.Concat(ajustes))
+            foreach (string ajuste in new[] { "intervaloExecucao=1000", "assuntoErro=Aviso CCT", "dataHoraUltimaImportacaoResgateNormal=01/01/2024 00:00:00", "dataHoraUltimaImportacaoResgateIntegracao=01/01/2024 00:00:00" }.Concat(ajustes))
             {
                 config.Descendants("add").Single(a => (string)a.Attribute("key") == ajuste.Split('=')[0]).SetAttributeValue("value", ajuste.Substring(ajuste.IndexOf('=') + 1));
             }
