@@ -403,14 +403,13 @@ namespace CCT_Importador
                 string sLista = Convert.ToString(config.AppSettings.Settings["tabelaDescontoxEmpresa"].Value);
 
                 DataTable dt = new DataTable();
+                dt.Columns.Add("IDEMPRESA", typeof(decimal));
+                dt.Columns.Add("DATABASE", typeof(DateTime));
+                dt.Columns.Add("VALORDESCONTO", typeof(decimal));
 
                 if (!string.IsNullOrEmpty(sLista))
                 {
                     string[] spabelaDescontoxEmpresa = sLista.Split('|');
-
-                    dt.Columns.Add("IDEMPRESA", typeof(decimal));
-                    dt.Columns.Add("DATABASE", typeof(DateTime));
-                    dt.Columns.Add("VALORDESCONTO", typeof(decimal));
 
                     foreach (string linha in spabelaDescontoxEmpresa)
                     {
@@ -475,13 +474,12 @@ namespace CCT_Importador
                 string sLista = Convert.ToString(config.AppSettings.Settings["tabelaValorTarifaSocial"].Value);
 
                 DataTable dt = new DataTable();
+                dt.Columns.Add("DATABASE", typeof(DateTime));
+                dt.Columns.Add("VALORTARIFASOCIAL", typeof(decimal));
 
                 if (!string.IsNullOrEmpty(sLista))
                 {
                     string[] splitTabelaValorTarifaSocial = sLista.Split('|');
-
-                    dt.Columns.Add("DATABASE", typeof(DateTime));
-                    dt.Columns.Add("VALORTARIFASOCIAL", typeof(decimal));
 
                     foreach (string linha in splitTabelaValorTarifaSocial)
                     {
@@ -692,6 +690,9 @@ namespace CCT_Importador
             {
                 base.OnStop();
                 timer.Enabled = false;
+                // A tick still running turns the timer back on when it ends. With the handler
+                // detached, the timer starts no further import.
+                timer.Elapsed -= new ElapsedEventHandler(OnElapsedTime);
                 EventLog.WriteEntry("O serviço " + this.ServiceName + " foi parado.", EventLogEntryType.Information);
                 // Stopping always sends the error-style e-mail, with the stop message as its
                 // content.
@@ -717,6 +718,10 @@ namespace CCT_Importador
             // The previous timestamp is kept so the catch below can write it back if this run
             // fails.
             dataHoraUltimaImportacaoResgateNormal = Convert.ToDateTime(Convert.ToString(configOnElapsed.AppSettings.Settings["dataHoraUltimaImportacaoResgateNormal"].Value));
+
+            // Each import below opens the connection it writes through. The finally of its try
+            // closes it, also when the import fails after opening it.
+            OleDbConnection cnn = null;
 
             try
             {
@@ -795,7 +800,7 @@ namespace CCT_Importador
 
                     linha = 5;
 
-                    OleDbConnection cnn = new OleDbConnection(connectionStringVTMANAGER);
+                    cnn = new OleDbConnection(connectionStringVTMANAGER);
                     cnn.Open();
 
                     linha = 6;
@@ -877,10 +882,11 @@ namespace CCT_Importador
                                         // configured student application it is always half of
                                         // VALORDESCONTO. Otherwise it is the full discount when
                                         // the fare differs from the latest social fare, and half
-                                        // when the two are equal. Example: a discount of 1.00
+                                        // when the two are equal or no social fare is in force on
+                                        // the record's date. Example: a discount of 1.00
                                         // gives 0.50 for the student application. A fare of 4.50
                                         // against a social fare of 2.25 gives 1.00.
-                                        Decimal valorDescontoTarifaSocial = linhaResgate.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : (linhasTarifaSocial != null && Convert.ToDecimal(linhasTarifaSocial[0]["VALORTARIFASOCIAL"]) != linhaResgate.VALORTARIFA ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2);
+                                        Decimal valorDescontoTarifaSocial = linhaResgate.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : (linhasTarifaSocial != null && linhasTarifaSocial.Length > 0 && Convert.ToDecimal(linhasTarifaSocial[0]["VALORTARIFASOCIAL"]) != linhaResgate.VALORTARIFA ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2);
                                         // The fare is rounded to cents, with halves rounded away
                                         // from zero. Example: 4.505 - 1.00 = 3.505, which becomes
                                         // 3.51.
@@ -915,7 +921,7 @@ namespace CCT_Importador
                                     // This is the same discount rule as the terminal branch above.
                                     // It applies here because no terminal split table is
                                     // configured at all.
-                                    Decimal valorDescontoTarifaSocial = linhaResgate.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : (linhasTarifaSocial != null && Convert.ToDecimal(linhasTarifaSocial[0]["VALORTARIFASOCIAL"]) != linhaResgate.VALORTARIFA ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2);
+                                    Decimal valorDescontoTarifaSocial = linhaResgate.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : (linhasTarifaSocial != null && linhasTarifaSocial.Length > 0 && Convert.ToDecimal(linhasTarifaSocial[0]["VALORTARIFASOCIAL"]) != linhaResgate.VALORTARIFA ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2);
                                     // Halves are rounded away from zero to two decimals. Example:
                                     // 3.005 becomes 3.01.
                                     linhaResgate.VALORTARIFA = decimal.Round(linhaResgate.VALORTARIFA - valorDescontoTarifaSocial, 2, MidpointRounding.AwayFromZero);
@@ -948,6 +954,13 @@ namespace CCT_Importador
                 // The "linha" value logged here is the last step marker reached, which helps
                 // locate where the run stopped.
                 logErro.Inserir(DateTime.Now, idEmpresa, idUsuario, "IM", (decimal)DomFuncionalidadeModuloIM.Importar_Resgate.GetHashCode(), "Importador CCT", "Importador CCT", "OnElapsedTime [Importar Resgate]", ex.Message, "Linha:" + linha.ToString(), connectionStringVTMANAGER);
+            }
+            finally
+            {
+                if (cnn != null)
+                {
+                    cnn.Close();
+                }
             }
 
 
@@ -1005,7 +1018,7 @@ namespace CCT_Importador
                     }
 
                     RESGATE resgateBilhetagem = new RESGATE();
-                    OleDbConnection cnn = new OleDbConnection(connectionStringVTMANAGER);
+                    cnn = new OleDbConnection(connectionStringVTMANAGER);
                     cnn.Open();
 
                     DsRESGATE.INTEGRACAO_CONSULTADataTable dtIntegracaoPRODATA;
@@ -1101,6 +1114,13 @@ namespace CCT_Importador
                 EventLog.WriteEntry("Ocorreu um erro no serviço " + this.ServiceName + " [Importar Resgate Integração InterMunicipal] Erro Original: " + ex.Message, EventLogEntryType.Error);
                 LOGERRO logErro = new LOGERRO();
                 logErro.Inserir(DateTime.Now, idEmpresa, idUsuario, "IM", (decimal)DomFuncionalidadeModuloIM.Importar_Integracao.GetHashCode(), "Importador CCT", "Importador CCT", "OnElapsedTime [Importar Resgate Integração InterMunicipal]", ex.Message, "", connectionStringVTMANAGER);
+            }
+            finally
+            {
+                if (cnn != null)
+                {
+                    cnn.Close();
+                }
             }
 
             timer.Enabled = true;

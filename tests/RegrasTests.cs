@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CCT_Importador.Classes.Resgate;
 using Xunit;
 
 namespace CCT_Importador.Tests
@@ -37,10 +38,11 @@ namespace CCT_Importador.Tests
         public void TerminalDivideOsTotaisOriginaisPorPercentual()
         {
             // 60% and 40% of 200 passengers worth 900,00, as terminal movements recording terminal company 3;
-            // the split of 2020 is not in force.
-            string[] movimentos = Importar(Servico.Embarques("30, 5, 4.50, 200, 900.00"), "",
-                "tabelaTerminalxEmpresaImportacaoResgate=30;10;60;01/01/2024;31/12/2030|30;20;40;01/01/2024;31/12/2030|30;20;100;01/01/2020;31/12/2020");
-            Assert.Equal(new[] { "1;3;1;120;540;4.5;2;3;;", "2;3;1;80;360;4.5;2;3;;" }, movimentos.OrderBy(m => m));
+            // the split of 2020 is not in force. Two transfers from company 30 are halved the same way.
+            string[] movimentos = Importar(Servico.Embarques("30, 5, 4.50, 200, 900.00") + Servico.Integracao(1, 30, 20, 5, "4.50") + Servico.Integracao(2, 30, 20, 5, "4.50"), "",
+                "tabelaTerminalxEmpresaImportacaoResgate=30;10;60;01/01/2024;31/12/2030|30;20;40;01/01/2024;31/12/2030|30;20;100;01/01/2020;31/12/2020",
+                "tabelaTerminalxEmpresaImportacaoResgateIntegracaoIntermunicipal=30;10;50;01/01/2024;31/12/2030|30;20;50;01/01/2024;31/12/2030");
+            Assert.Equal(new[] { "1;3;1;120;540;4.5;2;3;;", "1;7;1;1;4.1;4.5;2;3;2;0.4", "2;3;1;80;360;4.5;2;3;;", "2;7;1;1;4.1;4.5;2;3;2;0.4" }, movimentos.OrderBy(m => m, StringComparer.Ordinal));
         }
 
         [Fact]
@@ -61,6 +63,29 @@ namespace CCT_Importador.Tests
                 "1;5;1;1;0.97;1.22;1;;2;0.25", // intercity, not student: full even at the social fare
                 "1;5;2;1;3.49;3.99;1;;2;0.5",  // intercity student: half
             }, movimentos.OrderBy(m => m, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void SemTarifaSocialOuDescontoEmVigorImportaOsRegistros()
+        {
+            string registros = Servico.Embarques("10, 5, 4.50, 10, 45.00") + Servico.Integracao(1, 20, 10, 5, "4.50");
+            // No social fare set, or none in force yet on the record's date: half the discount, 4,50 - 0,50.
+            foreach (string tarifaSocial in new[] { "", "01/01/2099;2,25" })
+            {
+                Assert.Equal(new[] { "1;1;1;10;40;4;1;;;", "2;5;1;1;4.1;4.5;1;;1;0.4" },
+                    Importar(registros, "", "tabelaDescontoxEmpresa=10;01/01/2024;1,00", "tabelaValorTarifaSocial=" + tarifaSocial));
+            }
+            // No discount set: both imports write their records unchanged.
+            Assert.Equal(new[] { "1;1;1;10;45;4.5;1;;;", "2;5;1;1;4.1;4.5;1;;1;0.4" }, Importar(registros, "", "tabelaDescontoxEmpresa="));
+        }
+
+        [Fact]
+        public void PeriodoAteHoraDaTardeLeOsServicosDaTarde()
+        {
+            // Company 10's service moved from 10:00 to 15:00 yesterday lies between 12:00 and 23:59.
+            Servico.Preparar(Servico.Embarques("10, 5, 4.50, 10, 45.00") + "UPDATE USAGEDATASERVICE SET UDS_STADATE_VINC_COB = UDS_STADATE_VINC_COB + INTERVAL '5 hours';");
+            DsRESGATE.RESGATE_CONSULTADataTable tabela = new RESGATE().GetResgate_Prodata("10", "5", "3", "1", null, Servico.Ontem.AddHours(12), Servico.Ontem.AddHours(23).AddMinutes(59), Servico.Bilhetagem);
+            Assert.Equal(new[] { 10m }, tabela.Select().Select(r => (decimal)r["QTYPSGTOTAL"]));
         }
 
         [Fact]

@@ -106,12 +106,13 @@ namespace CCT_Importador.Tests
         {
             string detalhe = string.Join(", ", Enumerable.Range(1, 8).Select(i => i + ", " + (10 * i)));
             Servico.Preparar("INSERT INTO SBE_MANAUS_JAVA.VEICULO VALUES (1, 10), (2, 20);" +
-                "INSERT INTO SBE_MANAUS_JAVA.SESSAOPASSAGEM VALUES (1, 1, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 10:00'), (2, 1, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 10:30'), (3, 2, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 10:00');" +
+                "INSERT INTO SBE_MANAUS_JAVA.SESSAOPASSAGEM VALUES (1, 1, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 10:00'), (2, 1, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 15:30'), (3, 2, '" + Servico.Ontem.ToString("yyyy-MM-dd") + " 10:00');" +
                 "INSERT INTO SBE_MANAUS_JAVA.SESSAOPASSAGEMDETALHE VALUES (1, " + detalhe + "), (2, " + detalhe + "), (3, " + detalhe + ");");
 
-            DsRESGATE.RESGATE_CONSULTADataTable tabela = new RESGATE().GetResgate_DataProm("10", 1, Servico.Ontem.AddHours(1), Servico.Ontem.AddHours(11), Servico.Bilhetagem);
+            DsRESGATE.RESGATE_CONSULTADataTable tabela = new RESGATE().GetResgate_DataProm("10", 1, Servico.Ontem.AddHours(1), Servico.Ontem.AddHours(23).AddMinutes(59), Servico.Bilhetagem);
 
-            // Two sessions of company 10's vehicle, each with i passengers worth 10 x i in category i.
+            // Two sessions of company 10's vehicle (the afternoon one is before the 23:59 bound),
+            // each with i passengers worth 10 x i in category i.
             Assert.Equal(Enumerable.Range(1, 8).Select(i => "10 " + Servico.Ontem.ToShortDateString() + " " + i + " 0 1 " + (2 * i) + " " + (20 * i) + " 0"),
                 tabela.Select().Select(r => string.Join(" ", r["CODIGOEMPRESA"], ((DateTime)r["DATA"]).ToShortDateString(), r["APP_ID"], r["VALORTARIFA"], r["IDTIPOMOVIMENTO"], r["QTYPSGTOTAL"], Convert.ToDecimal(r["QTYVALTOTAL"]).ToString("0"), r["CODIGOEMPRESATERMINAL"])));
         }

@@ -84,7 +84,7 @@ namespace CCT_Importador.Classes.Resgate
                     // Rows are filtered on UDS_STADATE_VINC_COB but grouped by the day of
                     // UDS_DTFINANCIAL. A row inside the period can therefore land on a day outside
                     // dataIni to dataFim.
-                    sbTabelas.AppendLine("  AND UDSRV.UDS_STADATE_VINC_COB BETWEEN TO_DATE('" + dataIni.ToString("dd/MM/yyyy hh:mm") + "','DD/MM/YYYY HH:MI') AND TO_DATE('" + dataFim.ToString("dd/MM/yyyy hh:mm") + "','DD/MM/YYYY HH:MI') ");
+                    sbTabelas.AppendLine("  AND UDSRV.UDS_STADATE_VINC_COB BETWEEN TO_DATE('" + dataIni.ToString("dd/MM/yyyy HH:mm") + "','DD/MM/YYYY HH24:MI') AND TO_DATE('" + dataFim.ToString("dd/MM/yyyy HH:mm") + "','DD/MM/YYYY HH24:MI') ");
                     sbTabelas.AppendLine("  GROUP BY UDFIL.TP_ID, TRUNC(UDSRV.UDS_DTFINANCIAL), LD.LD_DESCSHORT, UDTDT.APP_ID, UDTDT.FAREVALUE ");
                     sbTabelas.AppendLine(") ");
                     sbTabelas.AppendLine("TB ");
@@ -314,7 +314,7 @@ namespace CCT_Importador.Classes.Resgate
                     // idEmpresa is pasted into IN as a comma-separated number list, and the filter
                     // is on the vehicle's company.
                     sbTabelas.AppendLine("   VEI.IDEMPRESA IN ( " + idEmpresa + ") ");
-                    sbTabelas.AppendLine("   AND SEP.DATAINICIO BETWEEN TO_DATE('" + dataIni.ToString("dd/MM/yyyy hh:mm") + "','DD/MM/YYYY HH:MI') AND TO_DATE('" + dataFim.ToString("dd/MM/yyyy hh:mm") + "','DD/MM/YYYY HH:MI') ");
+                    sbTabelas.AppendLine("   AND SEP.DATAINICIO BETWEEN TO_DATE('" + dataIni.ToString("dd/MM/yyyy HH:mm") + "','DD/MM/YYYY HH24:MI') AND TO_DATE('" + dataFim.ToString("dd/MM/yyyy HH:mm") + "','DD/MM/YYYY HH24:MI') ");
                     sbTabelas.AppendLine("   GROUP BY VEI.IDEMPRESA, TRUNC(SEP.DATAINICIO) ");
                     sbTabelas.AppendLine(") ");
                     sbTabelas.AppendLine("TB ");
