@@ -409,9 +409,9 @@ namespace CCT_Importador
 
                 if (!string.IsNullOrEmpty(sLista))
                 {
-                    string[] spabelaDescontoxEmpresa = sLista.Split('|');
+                    string[] splitTabelaDescontoxEmpresa = sLista.Split('|');
 
-                    foreach (string linha in spabelaDescontoxEmpresa)
+                    foreach (string linha in splitTabelaDescontoxEmpresa)
                     {
                         DataRow novaLinha = dt.NewRow();
                         novaLinha["IDEMPRESA"] = decimal.Parse(linha.Split(';')[0]);
@@ -550,12 +550,12 @@ namespace CCT_Importador
 
                 if (!string.IsNullOrEmpty(sLista))
                 {
-                    string[] splitTarifaEmpresasIntegracaoIntermunicipal = sLista.Split('|');
+                    string[] splitTabelaTransfEntreEmpresasIntegracaoIntermunicipal = sLista.Split('|');
 
                     dt.Columns.Add("IDEMPRESADOADORA", typeof(int));
                     dt.Columns.Add("IDEMPRESARECEPTORA", typeof(int));
 
-                    foreach (string linha in splitTarifaEmpresasIntegracaoIntermunicipal)
+                    foreach (string linha in splitTabelaTransfEntreEmpresasIntegracaoIntermunicipal)
                     {
                         DataRow novaLinha = dt.NewRow();
                         novaLinha["IDEMPRESADOADORA"] = linha.Split(';')[0];
@@ -1035,39 +1035,39 @@ namespace CCT_Importador
 
                     DataTable tbTerminalxEmpresa = tabelaTerminalxEmpresaImportacaoResgateIntegracaoIntermunicipal;
 
-                    foreach (DsRESGATE.INTEGRACAO_CONSULTARow linhaIntervencao in dtIntegracaoPRODATA.Rows)
+                    foreach (DsRESGATE.INTEGRACAO_CONSULTARow linhaIntegracao in dtIntegracaoPRODATA.Rows)
                     {
                         if (tbTerminalxEmpresa.Rows.Count > 0)
                         {
                             // Transfer records are split by their origin company, COD_EMP_ORIGEM,
                             // not by the destination.
-                            DataRow[] linhas = tbTerminalxEmpresa.Select("IDEMPRESATERMINAL = " + linhaIntervencao.COD_EMP_ORIGEM.ToString() + " AND DATAINI <= '" + Convert.ToDateTime(linhaIntervencao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND DATAFIM >= '" + Convert.ToDateTime(linhaIntervencao.DATA.ToString("dd/MM/yyyy")).ToString() + "'", "DATAINI DESC");
+                            DataRow[] linhas = tbTerminalxEmpresa.Select("IDEMPRESATERMINAL = " + linhaIntegracao.COD_EMP_ORIGEM.ToString() + " AND DATAINI <= '" + Convert.ToDateTime(linhaIntegracao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND DATAFIM >= '" + Convert.ToDateTime(linhaIntegracao.DATA.ToString("dd/MM/yyyy")).ToString() + "'", "DATAINI DESC");
 
                             if (linhas != null && linhas.Length > 0)
                             {
                                 // The originals are kept so that each share in the loop below is a
                                 // percentage of the untouched totals.
-                                decimal qtypsgtotaloriginal = linhaIntervencao.QTYPSGTOTAL;
-                                decimal qtyvaltotaloriginal = linhaIntervencao.QTYVALTOTAL;
+                                decimal qtypsgtotaloriginal = linhaIntegracao.QTYPSGTOTAL;
+                                decimal qtyvaltotaloriginal = linhaIntegracao.QTYVALTOTAL;
                                 // Taken once, before the loop overwrites COD_EMP_ORIGEM.
-                                linhaIntervencao.CODIGOEMPRESATERMINAL = linhaIntervencao.COD_EMP_ORIGEM;
+                                linhaIntegracao.CODIGOEMPRESATERMINAL = linhaIntegracao.COD_EMP_ORIGEM;
 
                                 foreach (DataRow linhaEmpresa in linhas)
                                 {
-                                    linhaIntervencao.IDTIPOMOVIMENTO = (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioNaoAtrazado;
+                                    linhaIntegracao.IDTIPOMOVIMENTO = (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioNaoAtrazado;
                                     // The origin field now holds the company receiving this share.
                                     // ImportarResgateIntegracaoInterMunicipal maps it as the
                                     // origin company.
-                                    linhaIntervencao.COD_EMP_ORIGEM = Convert.ToDecimal(linhaEmpresa["IDEMPRESA"]);
-                                    linhaIntervencao.QTYPSGTOTAL = qtypsgtotaloriginal * Convert.ToDecimal(linhaEmpresa["PERCENTUAL"]) / 100;
-                                    linhaIntervencao.QTYVALTOTAL = qtyvaltotaloriginal * Convert.ToDecimal(linhaEmpresa["PERCENTUAL"]) / 100;
+                                    linhaIntegracao.COD_EMP_ORIGEM = Convert.ToDecimal(linhaEmpresa["IDEMPRESA"]);
+                                    linhaIntegracao.QTYPSGTOTAL = qtypsgtotaloriginal * Convert.ToDecimal(linhaEmpresa["PERCENTUAL"]) / 100;
+                                    linhaIntegracao.QTYVALTOTAL = qtyvaltotaloriginal * Convert.ToDecimal(linhaEmpresa["PERCENTUAL"]) / 100;
 
-                                    ImportarResgateIntegracaoInterMunicipal(linhaIntervencao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Terminal, (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioAtrazado, cnn);
+                                    ImportarResgateIntegracaoInterMunicipal(linhaIntegracao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Terminal, (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateTerminalIntegracaoBinarioAtrazado, cnn);
                                 }
                             }
                             else
                             {
-                                DataRow[] linhasDescontos = tabelaDescontoxEmpresa.Select("DATABASE <= '" + Convert.ToDateTime(linhaIntervencao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND IDEMPRESA = " + linhaIntervencao.COD_EMP_ORIGEM.ToString(), "DATABASE DESC");
+                                DataRow[] linhasDescontos = tabelaDescontoxEmpresa.Select("DATABASE <= '" + Convert.ToDateTime(linhaIntegracao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND IDEMPRESA = " + linhaIntegracao.COD_EMP_ORIGEM.ToString(), "DATABASE DESC");
 
                                 if (linhasDescontos != null && linhasDescontos.Length > 0)
                                 {
@@ -1075,27 +1075,27 @@ namespace CCT_Importador
                                     // redemptions. The discount is half for the student
                                     // application and full for every other application, with no
                                     // social-fare comparison.
-                                    Decimal valorDescontoTarifaSocial = linhaIntervencao.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]);
+                                    Decimal valorDescontoTarifaSocial = linhaIntegracao.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]);
                                     // The rounding is the same as for normal redemptions. Example:
                                     // a fare of 5.00 minus a discount of 0.75 gives 4.25.
-                                    linhaIntervencao.VALORTARIFA = decimal.Round(linhaIntervencao.VALORTARIFA - valorDescontoTarifaSocial, 2, MidpointRounding.AwayFromZero);
-                                    linhaIntervencao.QTYVALTOTAL = linhaIntervencao.QTYPSGTOTAL * linhaIntervencao.VALORTARIFA;
+                                    linhaIntegracao.VALORTARIFA = decimal.Round(linhaIntegracao.VALORTARIFA - valorDescontoTarifaSocial, 2, MidpointRounding.AwayFromZero);
+                                    linhaIntegracao.QTYVALTOTAL = linhaIntegracao.QTYPSGTOTAL * linhaIntegracao.VALORTARIFA;
                                 }
 
-                                ImportarResgateIntegracaoInterMunicipal(linhaIntervencao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Ônibus, (decimal)idTipoMovtoResgateIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateIntegracaoBinarioAtrazado, cnn);
+                                ImportarResgateIntegracaoInterMunicipal(linhaIntegracao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Ônibus, (decimal)idTipoMovtoResgateIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateIntegracaoBinarioAtrazado, cnn);
                             }
                         }
                         else
                         {
-                            DataRow[] linhasDescontos = tabelaDescontoxEmpresa.Select("DATABASE <= '" + Convert.ToDateTime(linhaIntervencao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND IDEMPRESA = " + linhaIntervencao.COD_EMP_ORIGEM.ToString(), "DATABASE DESC");
+                            DataRow[] linhasDescontos = tabelaDescontoxEmpresa.Select("DATABASE <= '" + Convert.ToDateTime(linhaIntegracao.DATA.ToString("dd/MM/yyyy")).ToString() + "' AND IDEMPRESA = " + linhaIntegracao.COD_EMP_ORIGEM.ToString(), "DATABASE DESC");
 
                             if (linhasDescontos != null && linhasDescontos.Length > 0)
                             {
-                                Decimal valorDescontoTarifaSocial = linhaIntervencao.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]);
-                                linhaIntervencao.VALORTARIFA = decimal.Round(linhaIntervencao.VALORTARIFA - valorDescontoTarifaSocial, 2, MidpointRounding.AwayFromZero);
-                                linhaIntervencao.QTYVALTOTAL = linhaIntervencao.QTYPSGTOTAL * linhaIntervencao.VALORTARIFA;
+                                Decimal valorDescontoTarifaSocial = linhaIntegracao.APP_ID == idAppEscolar50Gratuito ? Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]) / 2 : Convert.ToDecimal(linhasDescontos[0]["VALORDESCONTO"]);
+                                linhaIntegracao.VALORTARIFA = decimal.Round(linhaIntegracao.VALORTARIFA - valorDescontoTarifaSocial, 2, MidpointRounding.AwayFromZero);
+                                linhaIntegracao.QTYVALTOTAL = linhaIntegracao.QTYPSGTOTAL * linhaIntegracao.VALORTARIFA;
                             }
-                            ImportarResgateIntegracaoInterMunicipal(linhaIntervencao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Ônibus, (decimal)idTipoMovtoResgateIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateIntegracaoBinarioAtrazado, cnn);
+                            ImportarResgateIntegracaoInterMunicipal(linhaIntegracao, tabelaAplicacaoImportacaoResgate, tabelaEmpresaImportacaoResgate, DomCCTLocalResgate.Ônibus, (decimal)idTipoMovtoResgateIntegracaoBinarioNaoAtrazado, (decimal)idTipoMovtoResgateIntegracaoBinarioAtrazado, cnn);
                         }
                     }
 
