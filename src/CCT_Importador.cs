@@ -37,7 +37,7 @@ namespace CCT_Importador
             {
                 // Timer interval in milliseconds. A missing key or text that is not a number
                 // throws when it is read.
-                return Convert.ToInt32(Convert.ToString(config.AppSettings.Settings["intervaloExecucao"].Value));
+                return Convert.ToInt32(config.AppSettings.Settings["intervaloExecucao"].Value);
             }
         }
 
@@ -61,7 +61,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToInt32(Convert.ToString(config.AppSettings.Settings["idEmpresa"].Value));
+                return Convert.ToInt32(config.AppSettings.Settings["idEmpresa"].Value);
             }
         }
 
@@ -69,7 +69,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToInt32(Convert.ToString(config.AppSettings.Settings["idUsuario"].Value));
+                return Convert.ToInt32(config.AppSettings.Settings["idUsuario"].Value);
             }
         }
 
@@ -77,7 +77,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToInt32(Convert.ToString(config.AppSettings.Settings["idBilhetagem"].Value));
+                return Convert.ToInt32(config.AppSettings.Settings["idBilhetagem"].Value);
             }
         }
 
@@ -85,7 +85,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToBoolean(Convert.ToString(config.AppSettings.Settings["enviaEmailCliente"].Value));
+                return Convert.ToBoolean(config.AppSettings.Settings["enviaEmailCliente"].Value);
             }
         }
 
@@ -93,7 +93,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["loginEmail"].Value));
+                return Convert.ToString(config.AppSettings.Settings["loginEmail"].Value);
             }
         }
 
@@ -101,7 +101,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["senhaEmail"].Value));
+                return Convert.ToString(config.AppSettings.Settings["senhaEmail"].Value);
             }
         }
 
@@ -109,7 +109,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["emailSMTP"].Value));
+                return Convert.ToString(config.AppSettings.Settings["emailSMTP"].Value);
             }
         }
 
@@ -117,7 +117,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["destinatario"].Value));
+                return Convert.ToString(config.AppSettings.Settings["destinatario"].Value);
             }
         }
 
@@ -125,7 +125,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["nomeRemetente"].Value));
+                return Convert.ToString(config.AppSettings.Settings["nomeRemetente"].Value);
             }
         }
 
@@ -133,7 +133,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["assunto"].Value));
+                return Convert.ToString(config.AppSettings.Settings["assunto"].Value);
             }
         }
 
@@ -141,7 +141,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["destinatarioErro"].Value));
+                return Convert.ToString(config.AppSettings.Settings["destinatarioErro"].Value);
             }
         }
 
@@ -149,7 +149,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["nomeRemetenteErro"].Value));
+                return Convert.ToString(config.AppSettings.Settings["nomeRemetenteErro"].Value);
             }
         }
 
@@ -157,7 +157,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["assuntoErro"].Value));
+                return Convert.ToString(config.AppSettings.Settings["assuntoErro"].Value);
             }
         }
 
@@ -165,7 +165,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["diasSemanaImportacaoResgateNormal"].Value));
+                return Convert.ToString(config.AppSettings.Settings["diasSemanaImportacaoResgateNormal"].Value);
             }
         }
 
@@ -174,7 +174,7 @@ namespace CCT_Importador
             get
             {
                 // Parsed as Int16, so the value must fit in -32768 to 32767.
-                return Convert.ToInt16(Convert.ToString(config.AppSettings.Settings["numDiasRetImportacaoResgateNormal"].Value));
+                return Convert.ToInt16(config.AppSettings.Settings["numDiasRetImportacaoResgateNormal"].Value);
             }
         }
 
@@ -497,7 +497,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToString(Convert.ToString(config.AppSettings.Settings["diasSemanaImportacaoResgateIntegracao"].Value));
+                return Convert.ToString(config.AppSettings.Settings["diasSemanaImportacaoResgateIntegracao"].Value);
             }
         }
 
@@ -505,7 +505,7 @@ namespace CCT_Importador
         {
             get
             {
-                return Convert.ToInt16(Convert.ToString(config.AppSettings.Settings["numDiasRetImportacaoResgateIntegracao"].Value));
+                return Convert.ToInt16(config.AppSettings.Settings["numDiasRetImportacaoResgateIntegracao"].Value);
             }
         }
 
@@ -717,7 +717,7 @@ namespace CCT_Importador
 
             // The previous timestamp is kept so the catch below can write it back if this run
             // fails.
-            dataHoraUltimaImportacaoResgateNormal = Convert.ToDateTime(Convert.ToString(configOnElapsed.AppSettings.Settings["dataHoraUltimaImportacaoResgateNormal"].Value));
+            dataHoraUltimaImportacaoResgateNormal = Convert.ToDateTime(configOnElapsed.AppSettings.Settings["dataHoraUltimaImportacaoResgateNormal"].Value);
 
             // Each import below opens the connection it writes through. The finally of its try
             // closes it, also when the import fails after opening it.
@@ -966,7 +966,7 @@ namespace CCT_Importador
 
             // The intercity import runs after the normal import on the same tick. It runs even if
             // the normal one failed.
-            dataHoraUltimaImportacaoResgateIntegracao = Convert.ToDateTime(Convert.ToString(configOnElapsed.AppSettings.Settings["dataHoraUltimaImportacaoResgateIntegracao"].Value));
+            dataHoraUltimaImportacaoResgateIntegracao = Convert.ToDateTime(configOnElapsed.AppSettings.Settings["dataHoraUltimaImportacaoResgateIntegracao"].Value);
             
             try
             {
