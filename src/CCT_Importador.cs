@@ -195,7 +195,7 @@ namespace CCT_Importador
         {
             get
             {
-                CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable tb = new CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable();
+                CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable tb;
                 CCT.Classes.CctAplicacao.CCTAPLICACAO classeAplicacao = new CCT.Classes.CctAplicacao.CCTAPLICACAO();
 
                 // Only applications with card integration "0" that are active are listed.
@@ -229,7 +229,7 @@ namespace CCT_Importador
         {
             get
             {
-                CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable tb = new CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable();
+                CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable tb;
                 CCT.Classes.CctEmpresa.CCTEMPRESA classeEmpresa = new CCT.Classes.CctEmpresa.CCTEMPRESA();
 
                 int ativo = (int)DomAtivoInativo.Ativo;
@@ -301,7 +301,7 @@ namespace CCT_Importador
             get
             {
 
-                CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable tb = new CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable();
+                CCT.Classes.CctAplicacao.DsCCTAPLICACAO.CCTAPLICACAODataTable tb;
                 CCT.Classes.CctAplicacao.CCTAPLICACAO classeAplicacao = new CCT.Classes.CctAplicacao.CCTAPLICACAO();
 
                 string integracao_cartao = "0";
@@ -336,7 +336,7 @@ namespace CCT_Importador
             get
             {
 
-                CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable tb = new CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable();
+                CCT.Classes.CctEmpresa.DsCCTEMPRESA.CCTEMPRESADataTable tb;
                 CCT.Classes.CctEmpresa.CCTEMPRESA classeEmpresa = new CCT.Classes.CctEmpresa.CCTEMPRESA();
 
                 int ativo = (int)DomAtivoInativo.Ativo;
@@ -612,8 +612,7 @@ namespace CCT_Importador
         /// </summary>
         private decimal? getIdTipoMovimentoResgate(decimal local, decimal tipo, decimal registro, decimal atrazado)
         {
-            CCT.Classes.CctTipoMovimento.DsCCTTIPOMOVIMENTO.CCTTIPOMOVIMENTODataTable tb = new CCT.Classes.CctTipoMovimento.DsCCTTIPOMOVIMENTO.CCTTIPOMOVIMENTODataTable();
-            tb = new CCT.Classes.CctTipoMovimento.CCTTIPOMOVIMENTO().GetTipoMovimento(null, null, ((int)DomCCTClassificacaoTipoMov.Normal).ToString(), (local).ToString(), tipo.ToString(), registro.ToString(), atrazado.ToString(), ((int)DomAtivoInativo.Ativo).ToString(), null, null);
+            CCT.Classes.CctTipoMovimento.DsCCTTIPOMOVIMENTO.CCTTIPOMOVIMENTODataTable tb = new CCT.Classes.CctTipoMovimento.CCTTIPOMOVIMENTO().GetTipoMovimento(null, null, ((int)DomCCTClassificacaoTipoMov.Normal).ToString(), local.ToString(), tipo.ToString(), registro.ToString(), atrazado.ToString(), ((int)DomAtivoInativo.Ativo).ToString(), null, null);
             if (tb.Rows.Count > 0)
             {
                 return tb[0].IDTIPOMOVIMENTO;
@@ -634,9 +633,7 @@ namespace CCT_Importador
             {
                 CCT.Classes.CctTarifa.CCTTARIFA tarifa = new CCT.Classes.CctTarifa.CCTTARIFA();
 
-                CCT.Classes.CctTarifa.DsCCTTARIFA.CCTTARIFADataTable tb = new CCT.Classes.CctTarifa.DsCCTTARIFA.CCTTARIFADataTable();
-
-                tb = tarifa.GetCCTTarifa(null, null, idIntegracaoAplicacao.ToString(), valor1.ToString(), data, "1", connectionStringVTMANAGER);
+                CCT.Classes.CctTarifa.DsCCTTARIFA.CCTTARIFADataTable tb = tarifa.GetCCTTarifa(null, null, idIntegracaoAplicacao.ToString(), valor1.ToString(), data, "1", connectionStringVTMANAGER);
 
                 if (tb != null && tb.Rows.Count > 0)
                 {
