@@ -633,7 +633,7 @@ namespace CCT_Importador
             {
                 CCT.Classes.CctTarifa.CCTTARIFA tarifa = new CCT.Classes.CctTarifa.CCTTARIFA();
 
-                CCT.Classes.CctTarifa.DsCCTTARIFA.CCTTARIFADataTable tb = tarifa.GetCCTTarifa(null, null, idIntegracaoAplicacao.ToString(), valor1.ToString(), data, "1", connectionStringVTMANAGER);
+                CCT.Classes.CctTarifa.DsCCTTARIFA.CCTTARIFADataTable tb = tarifa.GetCCTTarifa(null, null, idIntegracaoAplicacao.ToString(), valor1.ToString(), data, ((int)DomAtivoInativo.Ativo).ToString(), connectionStringVTMANAGER);
 
                 if (tb != null && tb.Rows.Count > 0)
                 {
