@@ -23,7 +23,7 @@ namespace CCT.Classes.CctAplicacao
                 campos.Adicionar("SIGLA", "=", sigla, typeof(string));
                 campos.Adicionar("ATIVO", "=", ativo, typeof(int));
 
-                READ.Pesquisar(tabela, "CCTAPLICACAO", campos, "IDAPLICACAO, IDINTEGRACAO", "IDAPLICACAO", null, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
+                READ.Pesquisar(tabela, "CCTAPLICACAO", campos, "IDAPLICACAO, IDINTEGRACAO", "IDAPLICACAO", null, ConfigurationManager.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
                 return tabela;
             }
             catch (Exception ex)

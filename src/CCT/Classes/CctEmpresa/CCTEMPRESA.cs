@@ -26,7 +26,7 @@ namespace CCT.Classes.CctEmpresa
                 campos.Adicionar("EMAIL", "=", email, typeof(string));
                 campos.Adicionar("TELEFONE", "=", telefone, typeof(string));
 
-                READ.Pesquisar(tabela, "CCTEMPRESA", campos, "IDEMPRESA, IDINTEGRACAO", "IDEMPRESA", null, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
+                READ.Pesquisar(tabela, "CCTEMPRESA", campos, "IDEMPRESA, IDINTEGRACAO", "IDEMPRESA", null, ConfigurationManager.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
                 return tabela;
             }
             catch (Exception ex)

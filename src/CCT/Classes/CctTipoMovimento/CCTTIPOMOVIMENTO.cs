@@ -27,7 +27,7 @@ namespace CCT.Classes.CctTipoMovimento
                 campos.Adicionar("SIGLA", "=", sigla, typeof(string));
                 campos.Adicionar("NATUREZA", "=", natureza, typeof(string));
 
-                READ.Pesquisar(tabela, "CCTTIPOMOVIMENTO", campos, "IDTIPOMOVIMENTO", "IDTIPOMOVIMENTO", null, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).ConnectionStrings.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
+                READ.Pesquisar(tabela, "CCTTIPOMOVIMENTO", campos, "IDTIPOMOVIMENTO", "IDTIPOMOVIMENTO", null, ConfigurationManager.ConnectionStrings["cnxVTMANAGER"].ConnectionString);
                 return tabela;
             }
             catch (Exception ex)
